@@ -242,7 +242,7 @@ int midiInReset(int handle)
 	if (!p) return MMSYSERR_INVALHANDLE;
 	pthread_mutex_lock(&p->lock);
 	p->started = 0;
-	while (p->queue) give_back(p, handle, NULL, 0);
+	while (p->queue) give_back(p, handle, (const unsigned char *)"", 0);
 	pthread_mutex_unlock(&p->lock);
 	return 0;
 }
