@@ -81,14 +81,18 @@ static PORT outs[DEVS];
 /* Looks up a function of Mono's embedding API, which the mono process exports. */
 #define MONO(name) ((void *(*)())dlsym(RTLD_DEFAULT, name))
 
-/* Posts a window message through Mono's XplatUI in the AppDomain that opened the port. */
+/* Posts a window message through Mono's XplatUI in the AppDomain that opened the port. The
+ * caller, the reader thread or a thread inside a P/Invoke, enters the runtime as a native
+ * callback does and leaves it again, or a collection can wait on it for ever. */
 static void post(void *domain, intptr_t hwnd, int msg, intptr_t wParam, intptr_t lParam)
 {
-	MONO("mono_thread_attach")(domain);
+	void *gc;
+	void *orig = MONO("mono_threads_attach_coop")(domain, &gc);
 	void *image = MONO("mono_image_loaded")("System.Windows.Forms");
 	void *xplatui = MONO("mono_class_from_name")(image, "System.Windows.Forms", "XplatUI");
 	void *args[] = { &hwnd, &msg, &wParam, &lParam };
 	MONO("mono_runtime_invoke")(MONO("mono_class_get_method_from_name")(xplatui, "PostMessage", 4), NULL, args, NULL);
+	MONO("mono_threads_detach_coop")(orig, &gc);
 }
 
 static void path_of(char *path, const char *name, int id)
