@@ -126,6 +126,20 @@ namespace G79Upd.Tests
 		}
 
 		[Fact]
+		public void DisposeClosesTheOpenPorts()
+		{
+			Assert.Equal(0, FMidi.OpenMidiIn(0));
+			Assert.Equal(0, FMidi.OpenMidiOut(0));
+			Assert.Equal(0, FMidi.AddBuf(64));
+			FMidi.Dispose();
+			using ( TMidi other = new TMidi() )
+			{
+				Assert.Equal(0, other.OpenMidiIn(0));
+				Assert.Equal(0, other.OpenMidiOut(0));
+			}
+		}
+
+		[Fact]
 		public void ErrorsAreReturned()
 		{
 			Assert.Equal(2, FMidi.OpenMidiIn(5));

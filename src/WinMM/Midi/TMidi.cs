@@ -131,11 +131,13 @@ namespace WinMM.Midi
 		#endregion
 		#region Destructor
 		/// <summary>
-		/// Releases open ports if Dispose was never followed by explicit closing; Dispose itself
-		/// does not close them.
+		/// Releases ports left open by a component that was never disposed; the menus are not
+		/// touched from the finalizer thread.
 		/// </summary>
 		~TMidi()
 		{
+			FMidiInMenu = null;
+			FMidiOutMenu = null;
 			if (FMidiIn != 0) CloseMidiIn();
 			if (FMidiOut != 0) CloseMidiOut();
 		}
@@ -150,8 +152,10 @@ namespace WinMM.Midi
 				{
 					components.Dispose();
 				}
-				// Destroying the message window ends delivery of driver callbacks, so any buffers
-				// still queued at that point are never freed.
+				// Close the ports first: the reset hands the queued buffers back before the message
+				// window is destroyed.
+				CloseMidiIn();
+				CloseMidiOut();
 				if ( FDmyWin != null ) FDmyWin.DestroyHandle();
 			}
 			base.Dispose(disposing);
@@ -381,10 +385,15 @@ namespace WinMM.Midi
 			Marshal.StructureToPtr(header,buf,false);
 			// Prepare Header
 			rc = midiInPrepareHeader(FMidiIn,buf,Marshal.SizeOf(header));
-			// On a prepare failure both allocated blocks stay unfreed.
-			if ( rc != MMSYSERR_NOERROR ) return rc;
 			// Add Buffer
-			rc = midiInAddBuffer(FMidiIn,buf,Marshal.SizeOf(header));
+			if ( rc == MMSYSERR_NOERROR ) rc = midiInAddBuffer(FMidiIn,buf,Marshal.SizeOf(header));
+			// A buffer the driver refused never comes back to MidiProc, so it is freed here
+			if ( rc != MMSYSERR_NOERROR )
+			{
+				midiInUnprepareHeader(FMidiIn,buf,Marshal.SizeOf(header));
+				Marshal.FreeHGlobal(header.data);
+				Marshal.FreeHGlobal(buf);
+			}
 			return rc;
 		}
 
@@ -455,9 +464,15 @@ namespace WinMM.Midi
 			Marshal.StructureToPtr(header,b,false);
 			// Prepare Header
 			rc = midiOutPrepareHeader(FMidiOut,b,Marshal.SizeOf(header));
-			if ( rc != MMSYSERR_NOERROR ) return rc;
 			// Send
-			rc = midiOutLongMsg(FMidiOut,b,Marshal.SizeOf(header));
+			if ( rc == MMSYSERR_NOERROR ) rc = midiOutLongMsg(FMidiOut,b,Marshal.SizeOf(header));
+			// A message the driver refused brings no MOM_DONE, so it is freed here
+			if ( rc != MMSYSERR_NOERROR )
+			{
+				midiOutUnprepareHeader(FMidiOut,b,Marshal.SizeOf(header));
+				Marshal.FreeHGlobal(header.data);
+				Marshal.FreeHGlobal(b);
+			}
 
 			return rc;
 		}
