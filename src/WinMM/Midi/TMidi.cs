@@ -350,19 +350,19 @@ namespace WinMM.Midi
 
 		public int Start()
 		{
-			if ( FMidiIn == 0 ) return 0;
+			if ( FMidiIn == 0 ) return MMSYSERR_NOERROR;
 			return midiInStart(FMidiIn);
 		}
 
 		public int Stop()
 		{
-			if ( FMidiIn == 0 ) return 0;
+			if ( FMidiIn == 0 ) return MMSYSERR_NOERROR;
 			return midiInStop(FMidiIn);
 		}
 
 		public int Reset()
 		{
-			if ( FMidiIn == 0 ) return 0;
+			if ( FMidiIn == 0 ) return MMSYSERR_NOERROR;
 			return midiInReset(FMidiIn);
 		}
 
@@ -372,7 +372,7 @@ namespace WinMM.Midi
 		/// </summary>
 		public int AddBuf(int size)
 		{
-			if ( FMidiIn == 0 ) return 0;
+			if ( FMidiIn == 0 ) return MMSYSERR_NOERROR;
 			int rc = MMSYSERR_NOERROR;
 
 			// Build Header
@@ -436,7 +436,7 @@ namespace WinMM.Midi
 
 		private int OutMess(int stat,int d1,int d2)
 		{
-			if ( FMidiOut == 0 ) return 0;
+			if ( FMidiOut == 0 ) return MMSYSERR_NOERROR;
 			// Packs the three bytes little-endian; example stat 0x90, d1 60, d2 64 gives
 			// 0x00403C90.
 			int msg = (stat & 0xff) | ((d1 & 0xff) << 8) | ((d2 & 0xff) << 16);
@@ -449,7 +449,7 @@ namespace WinMM.Midi
 		/// </summary>
 		public int Send(byte[] buf,int len)
 		{
-			if ( FMidiOut == 0 ) return 0;
+			if ( FMidiOut == 0 ) return MMSYSERR_NOERROR;
 			int rc = MMSYSERR_NOERROR;
 
 			// Build Header
