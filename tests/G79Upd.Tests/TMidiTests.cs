@@ -26,8 +26,6 @@ namespace G79Upd.Tests
 
 		public void Dispose()
 		{
-			FMidi.CloseMidiIn();
-			FMidi.CloseMidiOut();
 			FMidi.Dispose();
 		}
 
